@@ -42,31 +42,18 @@ namespace ServiceStub
         }
 
         // Answers the listener's requests on a background thread; the tests start the stand-in in-process this way.
-        public static HttpListener Start(string prefix)
+        public static void Start(string prefix)
         {
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();
-            new Thread(() => Serve(listener)) { IsBackground = true }.Start();
-            return listener;
-        }
-
-        private static void Serve(HttpListener listener)
-        {
-            while (listener.IsListening)
+            new Thread(() =>
             {
-                HttpListenerContext context;
-                try
+                while (true)
                 {
-                    context = listener.GetContext();
+                    Answer(listener.GetContext());
                 }
-                catch (HttpListenerException)
-                {
-                    return;
-                }
-
-                Answer(context);
-            }
+            }) { IsBackground = true }.Start();
         }
 
         private static void Answer(HttpListenerContext context)
