@@ -11,10 +11,11 @@ namespace Autodesk.SmartMonkey.Utility
         {
             try
             {
-                using (Stream s = File.Open(fileName, FileMode.Create))
+                using (MemoryStream s = new MemoryStream())
                 {
                     DataContractJsonSerializer serializer = new DataContractJsonSerializer(obj.GetType());
                     serializer.WriteObject(s, obj);
+                    File.WriteAllBytes(fileName, s.ToArray());
                 }
             }
             catch (Exception ex)
