@@ -264,19 +264,21 @@ namespace Autodesk.SmartMonkey.Utility
             }
         }
 
-        public static void SaveLocalFile(string source, string destination)
+        public static bool SaveLocalFile(string source, string destination)
         {
             if (string.IsNullOrEmpty(source) || string.IsNullOrEmpty(destination))
             {
-                return;
+                return false;
             }
             try
             {
                 File.Copy(source, destination, true);
+                return true;
             }
             catch (Exception ex)
             {
                 LogUtilities.LogWarn(typeof(FileUtilities), ex.ToString(), ex);
+                return false;
             }
         }
 
@@ -327,7 +329,14 @@ namespace Autodesk.SmartMonkey.Utility
                     DateTime creDate = File.GetCreationTime(file);
                     if (creDate.AddDays(expiredDays) < DateTime.Now)
                     {
-                        File.Delete(file);
+                        try
+                        {
+                            File.Delete(file);
+                        }
+                        catch (Exception ex)
+                        {
+                            LogUtilities.LogWarn(typeof(FileUtilities), ex.ToString(), ex);
+                        }
                     }
                 }
             }
